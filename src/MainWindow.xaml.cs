@@ -83,7 +83,7 @@ public partial class MainWindow : Window
     /// </summary>
     /// <param name="inputHex">The hexadecimal that should be converted</param>
     /// <returns>the given hex converted to a bytes object.</returns>
-    private byte[] HexStringToHex(string inputHex)
+    private byte[] HexStringToBytes(string inputHex)
     {
         byte[] resultantArray = new byte[inputHex.Length / 2];
         for (int i = 0; i < resultantArray.Length; i++)
@@ -107,7 +107,7 @@ public partial class MainWindow : Window
             byte[] publicKeyBytes = new byte[1];
             if (publicKey.Length == 176 || publicKey.Length == 182) // SECG-uncompressed encoded ECC key
             {
-                publicKeyBytes = HexStringToHex(publicKey);
+                publicKeyBytes = HexStringToBytes(publicKey);
             }
             else // normal ASN.1 base64 encoded ecc key
             {
@@ -115,7 +115,7 @@ public partial class MainWindow : Window
             }
             // Convert message, signature and public key to bytes object
             byte[] messageBytes = Encoding.UTF8.GetBytes(message);
-            byte[] signatureBytes = HexStringToHex(signature);
+            byte[] signatureBytes = HexStringToBytes(signature);
             ECPublicKeyParameters publicKeyParam = GetPublicKeyParam(publicKeyBytes, publicKeyType);
             // Create SHA256 hash signer that is initialized with the ecc public key parameters and update the signer with the message bytes.
             ISigner signer = SignerUtilities.GetSigner("SHA-256withECDSA");
