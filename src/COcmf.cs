@@ -33,7 +33,7 @@ internal class COcmf
                 return sa.GetString().Split('-')[1];
             }
         }
-		catch (KeyNotFoundException ex) 
+		catch (KeyNotFoundException) 
 		{
 			return "secp256k1";
 		}

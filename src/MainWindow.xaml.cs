@@ -53,7 +53,7 @@ public partial class MainWindow : Window
             }
             MessageBox.Show(text);
         }
-        catch(Exception ex) 
+        catch(Exception) 
 		{
             MessageBox.Show("Verification failed. Did you enter the correct data?");
         }
