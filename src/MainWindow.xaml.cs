@@ -104,7 +104,7 @@ public partial class MainWindow : Window
     {
         try
         {
-            byte[] publicKeyBytes = new byte[1];
+            byte[] publicKeyBytes;
             if (publicKey.Length == 176 || publicKey.Length == 182) // SECG-uncompressed encoded ECC key
             {
                 publicKeyBytes = HexStringToBytes(publicKey);
